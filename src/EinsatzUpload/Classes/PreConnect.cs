@@ -10,7 +10,7 @@ namespace EinsatzUpload
 {
     public static class Connect
     {
-        public const string ConnectServiceUrl = "https://connectapi.vendor.example";
+        public static readonly string ConnectServiceUrl = Environment.GetEnvironmentVariable("CONNECT_SERVICE_URL") ?? "https://connectapi.vendor.example";
 
         static Connect()
         {
