@@ -35,10 +35,10 @@ namespace EinsatzUpload
             public string Sachverhalt { get; set; }
 
             [Option('a', "Lat", Required = false)]
-            public double Lat { get; set; }
+            public double? Lat { get; set; }
 
             [Option('n', "Lng", Required = false)]
-            public double Lng { get; set; }
+            public double? Lng { get; set; }
 
             [Option('U', "UpdateStrategy", Required = false,HelpText="None/ByNumber/ByAddress/ByPosition")]
             public OperationModel.UpdateStrategy UpdateStrategy { get; set; }
@@ -116,8 +116,8 @@ namespace EinsatzUpload
                 Number = opts.EinsatzNummer,
                 Position = new OperationModel.PositionModel()
                 {
-                    Latitude = opts.Lat.ToString().Replace(",", "."),
-                    Longitude = opts.Lng.ToString().Replace(",", "."),
+                    Latitude = opts.Lat?.ToString().Replace(",", "."),
+                    Longitude = opts.Lng?.ToString().Replace(",", "."),
                 }
             };
 

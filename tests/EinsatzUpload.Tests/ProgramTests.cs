@@ -79,6 +79,8 @@ namespace EinsatzUpload.Tests
                 Assert.Contains("Anwort vom Server: True", output);
                 operation = Assert.Single(connect.Operations);
                 Assert.Equal("B3 Wohnungsbrand", (string)operation["Keyword"]);
+                Assert.Null((string)operation["Position"]["Latitude"]);
+                Assert.Null((string)operation["Position"]["Longitude"]);
                 Assert.Equal(1, (int)operation["Status"]);
             }
         }
