@@ -81,7 +81,7 @@ namespace EinsatzUpload
             Parser.Default.ParseArguments<Options>(args)
                 .WithParsed<Options>(opts =>
                 {
-                    RunOptionsAndReturnExitCode(opts);
+                    RunOptions(opts);
                 })
                 .WithNotParsed<Options>((errs) =>
                 {
@@ -103,7 +103,7 @@ namespace EinsatzUpload
             Console.ReadKey();
         }
 
-        static async void RunOptionsAndReturnExitCode(Options opts)
+        static async void RunOptions(Options opts)
         {
             var obj = new OperationModel()
             {
