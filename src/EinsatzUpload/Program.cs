@@ -105,7 +105,7 @@ namespace EinsatzUpload
 
         static async void RunOptions(Options opts)
         {
-            var obj = new OperationModel()
+            var operation = new OperationModel()
             {
                 Keyword = opts.Stichwort,
                 Address = opts.Adresse,
@@ -123,7 +123,7 @@ namespace EinsatzUpload
 
             Console.WriteLine("Daten erfolgreich ausgelesen - Sende Einsatz an Server");
 
-            var res = await Connect.ConnectUpload(opts.ApiKey, obj, opts.UpdateStrategy);
+            var res = await Connect.ConnectUpload(opts.ApiKey, operation, opts.UpdateStrategy);
 
             Console.WriteLine($"Anwort vom Server: {res}");
             CanClose = true;
